@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using ModelLayer;
+
+namespace SupportToolDataAccessLayer
+{
+    public class Enterprise
+    {
+        public List<EnterpriseModel> GetStoreDetails()
+        {
+            EnterpriseDataRepository enterprise = new EnterpriseDataRepository();
+            List<EnterpriseModel> objEnterpriseData = new List<EnterpriseModel>();
+            return enterprise.GetStoreDetails();
+        }
+
+    }
+}

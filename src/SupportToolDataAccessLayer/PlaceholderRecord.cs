@@ -1,0 +1,6 @@
+namespace SupportToolDataAccessLayer
+{
+    public class PlaceholderRecord
+    {
+    }
+}

@@ -1,12 +1,20 @@
 using System.Collections.Generic;
+using System.Linq;
 using ModelLayer;
 using SupportToolDataAccessLayer;
 using Xunit;
 
 namespace SupportToolDataAccessLayer.Tests
 {
-    public class RepositoryTests
+    public class RepositoryTests : IClassFixture<StandIn>
     {
+        [Fact]
+        public void StoreDetailsListsEveryStoreInOrder()
+        {
+            var stores = new Enterprise().GetStoreDetails();
+            Assert.Equal(new[] { "1 North", "2 South", "3 East" }, stores.Select(s => s.StoreId + " " + s.StoreName));
+        }
+
         [Fact]
         public void ConversionsGoThroughDataTableAndBack()
         {

@@ -214,7 +214,7 @@ namespace SupportToolDataAccessLayer
                     {
                         if (dr[column.ColumnName].ToString() != "")
                         {
-                            pro.SetValue(obj, Convert.ChangeType(dr[column.ColumnName], pro.PropertyType), null);
+                            pro.SetValue(obj, Convert.ChangeType(dr[column.ColumnName], Nullable.GetUnderlyingType(pro.PropertyType) ?? pro.PropertyType), null);
                         }
                         else
                         {

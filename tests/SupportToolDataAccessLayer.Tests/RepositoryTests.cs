@@ -69,6 +69,12 @@ namespace SupportToolDataAccessLayer.Tests
             Assert.Equal("North", back[0].StoreName);
             Assert.Equal(8, back[1].StoreId);
             Assert.Null(back[1].StoreName);
+            Assert.Equal(7, AdoRepository<EnterpriseModel>.ConvertDataTable<NullableStore>(table)[0].StoreId);
+        }
+
+        public class NullableStore
+        {
+            public int? StoreId { get; set; }
         }
     }
 }

@@ -21,7 +21,6 @@ namespace SupportToolDataAccessLayer
         public virtual List<T> CreateList(SqlDataReader reader)
         {
             var list = new List<T>();
-            var objT = typeof(T).GetProperties();
             while (reader.Read())
             {
                 var item = Activator.CreateInstance<T>();
@@ -156,7 +155,6 @@ namespace SupportToolDataAccessLayer
 
         protected DataSet ExecuteProcedureDataset(SqlCommand command, Hashtable parms)
         {
-            List<T> ltData = new List<T>();
             DataSet ds = new DataSet();
             SqlDataAdapter da = new SqlDataAdapter();
             if (_connection != null && _connection.State == ConnectionState.Closed)
@@ -229,7 +227,6 @@ namespace SupportToolDataAccessLayer
 
         protected DataTable ExecuteProcudereDT(SqlCommand command, Hashtable parms)
         {
-            List<T> ltData = new List<T>();
             DataTable dt = new DataTable();
             SqlDataAdapter da = new SqlDataAdapter();
             if (_connection != null && _connection.State == ConnectionState.Closed)

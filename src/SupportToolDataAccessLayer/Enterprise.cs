@@ -8,7 +8,6 @@ namespace SupportToolDataAccessLayer
         public List<EnterpriseModel> GetStoreDetails()
         {
             EnterpriseDataRepository enterprise = new EnterpriseDataRepository();
-            List<EnterpriseModel> objEnterpriseData = new List<EnterpriseModel>();
             return enterprise.GetStoreDetails();
         }
 

@@ -12,7 +12,6 @@ namespace SupportToolDataAccessLayer
         {
             try
             {
-                List<EnterpriseModel> EnterpriseData = new List<EnterpriseModel>();
                 Hashtable parms = new Hashtable();
                 using (SqlCommand command = new SqlCommand("usp_GetStore"))
                 {

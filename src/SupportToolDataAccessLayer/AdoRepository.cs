@@ -201,12 +201,11 @@ namespace SupportToolDataAccessLayer
 
         public static T GetItem<T>(DataRow dr)
         {
-            Type temp = typeof(T);
             T obj = Activator.CreateInstance<T>();
 
             foreach (DataColumn column in dr.Table.Columns)
             {
-                foreach (PropertyInfo pro in temp.GetProperties())
+                foreach (PropertyInfo pro in typeof(T).GetProperties())
                 {
                     if (pro.Name == column.ColumnName)
                     {
